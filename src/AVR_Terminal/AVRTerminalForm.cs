@@ -138,10 +138,12 @@ namespace AVR_Terminal
 			connectionMode = ConnectMode.Text;
 			
 			// Baud Rates
+			int baud = Settings.Default.Baud;
+			toolBaud.ComboBox.BindingContext = this.BindingContext;
 			toolBaud.ComboBox.DataSource = Program.baudRates;
 			toolBaud.ComboBox.DisplayMember = "Name";
 			toolBaud.ComboBox.ValueMember = "Baud";
-			toolBaud.ComboBox.SelectedValue = Settings.Default.Baud;
+			toolBaud.ComboBox.SelectedValue = baud;
 			
 			// Load Fonts
 			this.rtextDisplay.Font = new Font(pfc.Families[0], 9);
@@ -229,7 +231,7 @@ namespace AVR_Terminal
 		public void LoadResourceFont()
 		{
 			byte[] dejaMono = Resources.DejaVuMonoSans;
-			pfc.AddFontFile("Resources\\DejaVuMonoSans.ttf");
+			pfc.AddFontFile("Resources/DejaVuMonoSans.ttf");
 			
 		}
 		#endregion
