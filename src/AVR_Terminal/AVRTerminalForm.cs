@@ -165,6 +165,7 @@ namespace AVR_Terminal
 				statusLabelMode.Image = Resources.ConnectionBinary;
 				toolMode.Image = Resources.ConnectionBinary;
 			}
+			connectionMode = (ConnectMode)Enum.Parse(typeof(ConnectMode), statusLabelMode.Text);
 			
 			// Prompt
 			if(Settings.Default.User != "")
@@ -271,12 +272,29 @@ namespace AVR_Terminal
 			else if(connectionMode == ConnectMode.Hex)
 			{
 				// hex mode
+				ReadBytesAsDigits(16, 2);
 			}
 			else 
 			{
 				// binary mode
+				ReadBytesAsDigits(2, 8);
 			}
         }
+		/// <summary>
+		/// Read the waiting bytes into bBuffer and queue them as digits of the given base
+		/// </summary>
+		private static void ReadBytesAsDigits(int toBase, int width)
+		{
+			if(serialPort.IsOpen) {
+				int count = serialPort.Read(bBuffer, 0, Math.Min(serialPort.BytesToRead, MAX_BUFF_SZ));
+				StringBuilder digits = new StringBuilder();
+				for(int i = 0; i < count; i++) {
+					digits.Append(Convert.ToString(bBuffer[i], toBase).PadLeft(width, '0') + " ");
+				}
+				stringArray.Add(digits.ToString());
+				Program.mainForm.Invoke(new EventHandler(DoConsoleUpdate));
+			}
+		}
         #endregion Serial Port Event Handlers
         
         #region Status Bar and Other GUI Mutators
@@ -386,7 +404,6 @@ namespace AVR_Terminal
 		/// <param name="e">Event Args</param>
 		static void DoConsoleUpdate(object sender, EventArgs e)
 		{
-			if (connectionMode == ConnectMode.Text)
 			{
                 for (int i = 0; i < (stringArray.Count); i++)
                 {
@@ -1233,7 +1250,7 @@ namespace AVR_Terminal
 
                 if (serialPort.IsOpen)
                 {
-                    rtextDisplay.AppendText(textInput.Text + '\n');
+                    rtextDisplay.AppendText(prompt + textInput.Text + '\n');
                     serialPort.Write(textInput.Text);
                 }
                 // clear the input box
@@ -1265,6 +1282,7 @@ namespace AVR_Terminal
 				statusLabelMode.Image = Resources.ConnectionBinary;
 				toolMode.Image = Resources.ConnectionBinary;
 			}
+			connectionMode = (ConnectMode)Enum.Parse(typeof(ConnectMode), statusLabelMode.Text);
 		}
 
 		private void toolPrintButton_Click(object sender, EventArgs e)

@@ -25,6 +25,9 @@ namespace AVR_Terminal.Tests
 		public static MainForm StartProgram()
 		{
 			Settings.Default.ComPort = Port;
+			// the pty that stands in for the line takes 8 data bits and no parity only
+			Settings.Default.SerialDataBits = 8;
+			Settings.Default.SerialParity = System.IO.Ports.Parity.None;
 			Program.mainForm = new MainForm();
 			Program.mainForm.Show();
 			Application.DoEvents();
@@ -58,7 +61,7 @@ namespace AVR_Terminal.Tests
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 100;
 			timer.Tick += delegate {
-				T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+				T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f != Program.mainForm);
 				if(dialog != null) {
 					timer.Stop();
 					answer(dialog);
@@ -74,7 +77,7 @@ namespace AVR_Terminal.Tests
 				avr.Write(data, 0, data.Length);
 			}
 			SerialPortOf().BaseStream.Flush();
-			WaitFor(() => SerialPortOf().BytesToRead == data.Length);
+			WaitFor(() => SerialPortOf().BytesToRead >= data.Length);
 			MainForm.OnSerialDataReceived(null, null);
 		}
 
@@ -85,6 +88,7 @@ namespace AVR_Terminal.Tests
 			int read = 0;
 			using(FileStream avr = new FileStream(AvrEnd, FileMode.Open, FileAccess.Read)) {
 				Thread reader = new Thread(() => { while(read < count) read += avr.Read(data, read, count - read); });
+				reader.IsBackground = true;
 				reader.Start();
 				reader.Join(5000);
 			}

@@ -16,6 +16,15 @@ namespace AVR_Terminal.Properties
 			get { return defaultInstance; }
 		}
 
+		public override void Save()
+		{
+			// Mono saves a setting that was read but never set as blank: set each one first
+			foreach(SettingsPropertyValue value in PropertyValues) {
+				value.PropertyValue = value.PropertyValue;
+			}
+			base.Save();
+		}
+
 		[UserScopedSetting, DefaultSettingValue("NA")]
 		public string ComPort
 		{
