@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -22,12 +22,20 @@ namespace AVR_Terminal.Tests
 		public const string Port = "/dev/ttyUSB0";
 		public const string AvrEnd = "/tmp/avr";
 
+		private static SerialPort avr;
+
 		public static MainForm StartProgram()
 		{
+			if(avr == null) {
+				avr = new SerialPort(AvrEnd);
+				avr.ReadTimeout = 5000;
+				avr.Open();
+			}
+			avr.DiscardInBuffer();
 			Settings.Default.ComPort = Port;
 			// the pty that stands in for the line takes 8 data bits and no parity only
 			Settings.Default.SerialDataBits = 8;
-			Settings.Default.SerialParity = System.IO.Ports.Parity.None;
+			Settings.Default.SerialParity = Parity.None;
 			Program.mainForm = new MainForm();
 			Program.mainForm.Show();
 			Application.DoEvents();
@@ -73,10 +81,7 @@ namespace AVR_Terminal.Tests
 		/// <summary>Sends bytes as the AVR would, and has the program handle them.</summary>
 		public static void AvrSends(params byte[] data)
 		{
-			using(FileStream avr = new FileStream(AvrEnd, FileMode.Open, FileAccess.Write)) {
-				avr.Write(data, 0, data.Length);
-			}
-			SerialPortOf().BaseStream.Flush();
+			avr.Write(data, 0, data.Length);
 			WaitFor(() => SerialPortOf().BytesToRead >= data.Length);
 			MainForm.OnSerialDataReceived(null, null);
 		}
@@ -86,18 +91,18 @@ namespace AVR_Terminal.Tests
 		{
 			byte[] data = new byte[count];
 			int read = 0;
-			using(FileStream avr = new FileStream(AvrEnd, FileMode.Open, FileAccess.Read)) {
-				Thread reader = new Thread(() => { while(read < count) read += avr.Read(data, read, count - read); });
-				reader.IsBackground = true;
-				reader.Start();
-				reader.Join(5000);
+			try {
+				while(read < count) {
+					read += avr.Read(data, read, count - read);
+				}
+			} catch(TimeoutException) {
 			}
 			return Encoding.ASCII.GetString(data, 0, read);
 		}
 
-		public static System.IO.Ports.SerialPort SerialPortOf()
+		public static SerialPort SerialPortOf()
 		{
-			return (System.IO.Ports.SerialPort)typeof(MainForm).GetField("serialPort", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			return (SerialPort)typeof(MainForm).GetField("serialPort", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 		}
 	}
 }
