@@ -8,4 +8,5 @@ gcc -shared -fPIC -O2 -o stubs/preload.so stubs/ptyioctl.c stubs/fontfix.c -ldl
 dotnet build src/AVR_Terminal
 export LD_PRELOAD=$PWD/stubs/preload.so
 cd src/AVR_Terminal/bin/Debug/net48
-exec ${DISPLAY:+env} ${DISPLAY:-xvfb-run -a} mono AVR_Terminal.exe
+[ -n "$DISPLAY" ] || set -- xvfb-run -a
+exec "$@" mono AVR_Terminal.exe

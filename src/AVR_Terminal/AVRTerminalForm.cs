@@ -79,6 +79,8 @@ namespace AVR_Terminal
         private System.Windows.Forms.SaveFileDialog saveFileDialog1;
         private System.Windows.Forms.PrintPreviewDialog printPreviewDialog1;
         private System.Windows.Forms.PrintDialog printDialog1;
+        private System.Drawing.Printing.PrintDocument printDocument1;
+        private string printText;
         private System.Windows.Forms.ToolStripButton toolUploadFirmware;
         private System.Windows.Forms.ImageList imagesStatus;
         private System.Windows.Forms.ToolStripStatusLabel toolLabelURL;
@@ -618,6 +620,7 @@ namespace AVR_Terminal
             this.saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
             this.printPreviewDialog1 = new System.Windows.Forms.PrintPreviewDialog();
             this.printDialog1 = new System.Windows.Forms.PrintDialog();
+            this.printDocument1 = new System.Drawing.Printing.PrintDocument();
             this.imagesStatus = new System.Windows.Forms.ImageList(this.components);
             this.statusBar.SuspendLayout();
             this.menuStrip1.SuspendLayout();
@@ -767,6 +770,7 @@ namespace AVR_Terminal
 			this.printToolStripMenuItem.Name = "printToolStripMenuItem";
 			this.printToolStripMenuItem.Size = new System.Drawing.Size(152, 22);
 			this.printToolStripMenuItem.Text = "&Print...";
+			this.printToolStripMenuItem.Click += new System.EventHandler(this.toolPrintButton_Click);
 			// 
 			// toolStripSeparator7
 			// 
@@ -798,6 +802,7 @@ namespace AVR_Terminal
 			this.copyToolStripMenuItem.Name = "copyToolStripMenuItem";
 			this.copyToolStripMenuItem.Size = new System.Drawing.Size(135, 22);
 			this.copyToolStripMenuItem.Text = "&Copy";
+			this.copyToolStripMenuItem.Click += delegate { rtextDisplay.Copy(); };
 			// 
 			// pasteToolStripMenuItem
 			// 
@@ -805,6 +810,7 @@ namespace AVR_Terminal
 			this.pasteToolStripMenuItem.Name = "pasteToolStripMenuItem";
 			this.pasteToolStripMenuItem.Size = new System.Drawing.Size(135, 22);
 			this.pasteToolStripMenuItem.Text = "&Paste";
+			this.pasteToolStripMenuItem.Click += delegate { textInput.Paste(); };
 			// 
 			// cutToolStripMenuItem
 			// 
@@ -812,6 +818,7 @@ namespace AVR_Terminal
 			this.cutToolStripMenuItem.Name = "cutToolStripMenuItem";
 			this.cutToolStripMenuItem.Size = new System.Drawing.Size(135, 22);
 			this.cutToolStripMenuItem.Text = "C&ut";
+			this.cutToolStripMenuItem.Click += delegate { textInput.Cut(); };
 			// 
 			// toolStripSeparator3
 			// 
@@ -1152,6 +1159,12 @@ namespace AVR_Terminal
 			// printDialog1
 			// 
 			this.printDialog1.UseEXDialog = true;
+			this.printDialog1.Document = this.printDocument1;
+			// 
+			// printDocument1
+			// 
+			this.printDocument1.BeginPrint += new System.Drawing.Printing.PrintEventHandler(this.printDocument1_BeginPrint);
+			this.printDocument1.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.printDocument1_PrintPage);
 			// 
 			// imagesStatus
 			// 
@@ -1229,6 +1242,7 @@ namespace AVR_Terminal
 			
             // kill the server thread
 			if(!(socket == null) && socket.IsBound) {
+				serverThread.Abort();
 				socket.Close();
 			}
             
@@ -1287,7 +1301,22 @@ namespace AVR_Terminal
 
 		private void toolPrintButton_Click(object sender, EventArgs e)
 		{
-            printDialog1.ShowDialog();
+            if(printDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK) printDocument1.Print();
+		}
+
+		private void printDocument1_BeginPrint(object sender, System.Drawing.Printing.PrintEventArgs e)
+		{
+			printText = rtextDisplay.Text;
+		}
+
+		private void printDocument1_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
+		{
+			// as much of the text as fits on the page, the rest on the next ones
+			int chars, lines;
+			e.Graphics.MeasureString(printText, rtextDisplay.Font, e.MarginBounds.Size, StringFormat.GenericTypographic, out chars, out lines);
+			e.Graphics.DrawString(printText.Substring(0, chars), rtextDisplay.Font, Brushes.Black, e.MarginBounds, StringFormat.GenericTypographic);
+			printText = printText.Substring(chars);
+			e.HasMorePages = printText.Length > 0;
 		}
 
 		private void saveToolStripMenuItem_Click(object sender, EventArgs e)
@@ -1329,6 +1358,7 @@ namespace AVR_Terminal
 		private void printPreviewToolStripMenuItem_Click(object sender, EventArgs e)
 		{
             printPreviewDialog1 = new PrintPreviewDialog();
+			printPreviewDialog1.Document = printDocument1;
 			printPreviewDialog1.ShowDialog();
 		}
 

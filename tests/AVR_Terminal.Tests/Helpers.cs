@@ -36,6 +36,8 @@ namespace AVR_Terminal.Tests
 			// the pty that stands in for the line takes 8 data bits and no parity only
 			Settings.Default.SerialDataBits = 8;
 			Settings.Default.SerialParity = Parity.None;
+			// a new process has no server socket yet
+			typeof(MainForm).GetField("socket", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			Program.mainForm = new MainForm();
 			Program.mainForm.Show();
 			Application.DoEvents();
@@ -52,10 +54,10 @@ namespace AVR_Terminal.Tests
 			return Get<RichTextBox>(form, "rtextDisplay").Text;
 		}
 
-		/// <summary>Pumps the form's messages until the condition holds or 10 seconds pass.</summary>
-		public static bool WaitFor(Func<bool> condition)
+		/// <summary>Pumps the form's messages until the condition holds or the seconds pass.</summary>
+		public static bool WaitFor(Func<bool> condition, int seconds = 10)
 		{
-			DateTime end = DateTime.Now.AddSeconds(10);
+			DateTime end = DateTime.Now.AddSeconds(seconds);
 			while(!condition() && DateTime.Now < end) {
 				Application.DoEvents();
 				Thread.Sleep(20);
@@ -102,7 +104,7 @@ namespace AVR_Terminal.Tests
 
 		public static SerialPort SerialPortOf()
 		{
-			return (SerialPort)typeof(MainForm).GetField("serialPort", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			return Get<SerialPort>(Program.mainForm, "serialPort");
 		}
 	}
 }
