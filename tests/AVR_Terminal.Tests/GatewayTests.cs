@@ -16,7 +16,6 @@ namespace AVR_Terminal.Tests
 
 		public GatewayTests()
 		{
-			Settings.Default.ServerIP = "127.0.0.1";
 			Settings.Default.ServerPort = ServerPort;
 			Settings.Default.ConnectMode = "Text";
 			form = StartProgram();

@@ -33,6 +33,7 @@ namespace AVR_Terminal.Tests
 			}
 			avr.DiscardInBuffer();
 			Settings.Default.ComPort = Port;
+			Settings.Default.ServerIP = "127.0.0.1";
 			// the pty that stands in for the line takes 8 data bits and no parity only
 			Settings.Default.SerialDataBits = 8;
 			Settings.Default.SerialParity = Parity.None;

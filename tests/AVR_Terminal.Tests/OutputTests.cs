@@ -121,16 +121,27 @@ namespace AVR_Terminal.Tests
 		[Fact]
 		public void ExitClosesPortAndServerAndSavesSettings()
 		{
-			Settings.Default.ServerIP = "127.0.0.1";
+			Exception serverCrash = null;
+			UnhandledExceptionEventHandler crashed = (sender, e) => serverCrash = (Exception)e.ExceptionObject;
+			AppDomain.CurrentDomain.UnhandledException += crashed;
+			int serverPort = int.Parse(Get<ToolStripTextBox>(form, "toolPort").Text);
 			Click("toolConnectButton");
 			Click("toolStartTCP");
 			Assert.True(WaitFor(() => Get<ToolStripStatusLabel>(form, "statusLabelMain").Text == "Waiting connections."));
+			// as at the first start: nothing saved yet
+			foreach(string saved in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "user.config", SearchOption.AllDirectories).Where(file => file.Contains("AVR_Terminal.Tests"))) {
+				File.Delete(saved);
+			}
+			Settings.Default.Reload();
 			Settings.Default.MCU = "atmega328";
 
 			Click("exitToolStripMenuItem");
 
 			Assert.False(SerialPortOf().IsOpen);
-			Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", Settings.Default.ServerPort));
+			Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", serverPort));
+			Assert.True(WaitFor(() => !Get<System.Threading.Thread>(form, "serverThread").IsAlive));
+			AppDomain.CurrentDomain.UnhandledException -= crashed;
+			Assert.Null(serverCrash);
 			Settings.Default.Reload();
 			Assert.Equal("atmega328", Settings.Default.MCU);
 			Assert.Equal("127.0.0.1", Settings.Default.ServerIP);
