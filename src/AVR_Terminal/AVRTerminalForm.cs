@@ -137,6 +137,7 @@ namespace AVR_Terminal
 			
 			toolConnectButton.Enabled = false;
 			toolDisconnectButton.Enabled = false;
+			toolStopTCP.Enabled = false;
 			connectionMode = ConnectMode.Text;
 			
 			// Baud Rates
@@ -357,8 +358,9 @@ namespace AVR_Terminal
 					// open port
 					try {
 						serialPort.Open();
-					} catch(IOException e) {
+					} catch(Exception e) {
 						System.Windows.Forms.MessageBox.Show("Problem opening serial port: " + e.Message);
+						return;
 					}
 					
 					// button triggers
@@ -443,7 +445,7 @@ namespace AVR_Terminal
 		/// <param name="msg">The message to send</param>
         private void SendToSocket(Socket s, string msg)
 		{
-			s.Send(Encoding.BigEndianUnicode.GetBytes(msg));
+			s.Send(Encoding.ASCII.GetBytes(msg));
 		}
 		#endregion Status Bar and Other GUI Mutators
 
@@ -467,18 +469,18 @@ namespace AVR_Terminal
 			}
 			bTCPClientConnected = true;
             string recvString = String.Empty;
+            int bytesRead = 1;
             
-			while(!recvString.Contains("quit"))
+			while(bytesRead > 0 && !recvString.Contains("quit"))
 			{
 			    recvString = String.Empty;
 				
 				byte[] buffer;
-				int bytesRead;
 				do {
     				buffer = new byte[MAX_BUFF_SZ];
                 	bytesRead = sock.Receive(buffer, SocketFlags.None);
                	    recvString += Encoding.ASCII.GetString(buffer, 0, bytesRead);
-				}while (!recvString.Contains("\n"));
+				}while (bytesRead > 0 && !recvString.Contains("\n"));
 
 				ServerUpdateConsoleDelegate update = new ServerUpdateConsoleDelegate(ServerUpdateConsole);
 				this.Invoke(update, new object[] { ("DEBUG>> recv from inet: '" + recvString + "'\n") });
@@ -489,10 +491,9 @@ namespace AVR_Terminal
 				}
 			}
 			
-			
+			bTCPClientConnected = false;
 			SendToSocket(sock, "Closing connection.\r\n");
 			sock.Shutdown(SocketShutdown.Both);
-			bTCPClientConnected = false;
 		}
 		///////////////////////////////////////////////////////////////////////////////////
 		/// <summary>
@@ -502,19 +503,28 @@ namespace AVR_Terminal
 		{
 			socket  = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			
-			if(toolIP.Text != "ANY")
-			{
-				IPAddress IP_ADDR = IPAddress.Parse(toolIP.Text);
-				socket.Bind(new IPEndPoint(IP_ADDR, Int32.Parse(toolPort.Text)));
-			}
-			else
-			{
-				socket.Bind(new IPEndPoint(IPAddress.Any, Int32.Parse(toolPort.Text)));
+			try {
+				if(toolIP.Text != "ANY")
+				{
+					IPAddress IP_ADDR = IPAddress.Parse(toolIP.Text);
+					socket.Bind(new IPEndPoint(IP_ADDR, Int32.Parse(toolPort.Text)));
+				}
+				else
+				{
+					socket.Bind(new IPEndPoint(IPAddress.Any, Int32.Parse(toolPort.Text)));
+				}
+			} catch(Exception e) {
+				// back to offline, on the UI thread
+				this.BeginInvoke((MethodInvoker)delegate {
+					toolStopTCP_Click(this, EventArgs.Empty);
+					System.Windows.Forms.MessageBox.Show("Problem starting server: " + e.Message);
+				});
+				return;
 			}
 			
 			socket.Listen(1);
 			// Notify
-			this.SetStatusBarText("Waiting connections.");
+			this.Invoke(new ServerUpdateConsoleDelegate(SetStatusBarText), "Waiting connections.");
 			
 			while(true)
 			{
@@ -1211,7 +1221,7 @@ namespace AVR_Terminal
 			{
 				OpenComPort(true); 
 			}
-			statusLabelMain.Text = "Connected @ " + serialPort.BaudRate.ToString();
+			statusLabelMain.Text = serialPort.IsOpen ? "Connected @ " + serialPort.BaudRate.ToString() : "Not connected...";
 		}
 
 		private void toolDisconnectButton_Click(object sender, EventArgs e)

@@ -34,14 +34,14 @@ namespace AVR_Terminal.Tests
 			Assert.True(WaitFor(() => Get<ToolStripStatusLabel>(form, "statusLabelMain").Text == "Waiting connections."));
 		}
 
-		/// <summary>Reads what the gateway sends, as UTF-16 big-endian, until it holds the text.</summary>
+		/// <summary>Reads what the gateway sends, as ASCII, until it holds the text.</summary>
 		private bool Reads(Socket client, string text)
 		{
 			return WaitFor(() => {
 				if(client.Available > 0) {
 					byte[] data = new byte[client.Available];
 					client.Receive(data);
-					received.Append(Encoding.BigEndianUnicode.GetString(data));
+					received.Append(Encoding.ASCII.GetString(data));
 				}
 				return received.ToString().Contains(text);
 			});
@@ -66,6 +66,7 @@ namespace AVR_Terminal.Tests
 		[Fact]
 		public void StartListensStopClosesAndStartWorksAgain()
 		{
+			Assert.False(Get<ToolStripButton>(form, "toolStopTCP").Enabled);
 			StartServer();
 			Assert.Equal("Online", Get<ToolStripStatusLabel>(form, "statusLabelState").Text);
 			Quit(Connect());
@@ -76,10 +77,21 @@ namespace AVR_Terminal.Tests
 
 			StartServer();
 			Quit(Connect());
+			Get<ToolStripButton>(form, "toolStopTCP").PerformClick();
+
+			// a port that is no number
+			Get<ToolStripTextBox>(form, "toolPort").Text = "23x";
+			string message = null;
+			Answer<Form>(box => { message = Get<string>(box, "msgbox_text"); box.Close(); });
+			Get<ToolStripButton>(form, "toolStartTCP").PerformClick();
+			Assert.True(WaitFor(() => message != null));
+			Assert.StartsWith("Problem starting server: ", message);
+			Assert.Equal("Offline", Get<ToolStripStatusLabel>(form, "statusLabelState").Text);
+			Assert.True(Get<ToolStripButton>(form, "toolStartTCP").Enabled);
 		}
 
 		[Fact]
-		public void ClientIsGreetedWithoutAvrAndQuits()
+		public void ClientIsGreetedWithoutAvrAndQuitsOrDrops()
 		{
 			StartServer();
 			Socket client = Connect();
@@ -87,6 +99,12 @@ namespace AVR_Terminal.Tests
 			Assert.True(Reads(client, "An AVR is NOT connected to the serial port.\r\n"));
 			Assert.Contains("Connected to CalreFen.example AVR Telnet Gateway v1.0.", received.ToString());
 			Quit(client);
+
+			client = Connect();
+			Assert.True(Reads(client, "An AVR is NOT connected to the serial port.\r\n"));
+			Assert.True(WaitFor(() => Get<bool>(form, "bTCPClientConnected")));
+			client.Close();
+			Assert.True(WaitFor(() => !Get<bool>(form, "bTCPClientConnected")));
 		}
 
 		[Fact]

@@ -64,6 +64,14 @@ namespace AVR_Terminal.Tests
 			Get<ToolStripMenuItem>(form, "connectToolStripMenuItem").PerformClick();
 			Assert.Equal("Bad COM port settings", message);
 			Assert.False(port.IsOpen);
+
+			// a port that is not there
+			Settings.Default.ComPort = "/dev/ttyUSB9";
+			Answer<Form>(box => { message = Get<string>(box, "msgbox_text"); box.Close(); });
+			Get<ToolStripButton>(form, "toolConnectButton").PerformClick();
+			Assert.StartsWith("Problem opening serial port: ", message);
+			Assert.Equal("Not connected...", Get<ToolStripStatusLabel>(form, "statusLabelMain").Text);
+			Assert.True(Get<ToolStripButton>(form, "toolConnectButton").Enabled);
 		}
 
 		[Fact]
