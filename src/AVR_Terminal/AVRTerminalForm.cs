@@ -234,8 +234,7 @@ namespace AVR_Terminal
 		/// </summary>
 		public void LoadResourceFont()
 		{
-			byte[] dejaMono = Resources.DejaVuMonoSans;
-			pfc.AddFontFile("Resources/DejaVuMonoSans.ttf");
+			pfc.AddFontFile("Resources/DejaVuSansMono.ttf");
 			
 		}
 		#endregion

@@ -4,7 +4,7 @@ using System.Resources;
 namespace AVR_Terminal.Properties
 {
 	/// <summary>
-	/// The images and font the terminal loads at run time
+	/// The images the terminal loads at run time
 	/// </summary>
 	internal class Resources
 	{
@@ -33,11 +33,6 @@ namespace AVR_Terminal.Properties
 		internal static Bitmap computer_off
 		{
 			get { return (Bitmap)resourceManager.GetObject("computer_off"); }
-		}
-
-		internal static byte[] DejaVuMonoSans
-		{
-			get { return (byte[])resourceManager.GetObject("DejaVuMonoSans"); }
 		}
 	}
 }
