@@ -200,7 +200,7 @@ namespace AVR_Terminal
 			
 			ConfigSerialPort();
 
-			this.toolIP.Text   = Settings.Default.ServerIP.ToString();
+			this.toolIP.Text   = Settings.Default.ServerIP;
 			this.toolPort.Text = Settings.Default.ServerPort.ToString();
 		}
 		///////////////////////////////////////////////////////////////////////////////
@@ -407,22 +407,20 @@ namespace AVR_Terminal
 		/// <param name="e">Event Args</param>
 		static void DoConsoleUpdate(object sender, EventArgs e)
 		{
-			{
-                for (int i = 0; i < (stringArray.Count); i++)
+            for (int i = 0; i < stringArray.Count; i++)
+            {
+                if (bTCPClientConnected)
                 {
-                    if (bTCPClientConnected)
-                    {
-                        Program.mainForm.SendToSocket(clientSocket, stringArray[i].ToString());
-                        Program.mainForm.rtextDisplay.AppendText(stringArray[i].ToString());
-                    }
-                    else
-                    {
-                        Program.mainForm.rtextDisplay.AppendText(stringArray[i].ToString());
-                    }
-                    Program.mainForm.rtextDisplay.ScrollToCaret();
+                    Program.mainForm.SendToSocket(clientSocket, stringArray[i].ToString());
+                    Program.mainForm.rtextDisplay.AppendText(stringArray[i].ToString());
                 }
-                stringArray.Clear();
+                else
+                {
+                    Program.mainForm.rtextDisplay.AppendText(stringArray[i].ToString());
+                }
+                Program.mainForm.rtextDisplay.ScrollToCaret();
             }
+            stringArray.Clear();
 		}
         private void ServerUpdateConsole(string text)
         {
@@ -435,8 +433,7 @@ namespace AVR_Terminal
 		/// <returns>Byte array</returns>
 		public static byte[] StrToByteArray(string str)
         {
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-            return encoding.GetBytes(str);
+            return Encoding.ASCII.GetBytes(str);
         }
 		/// <summary>
 		/// Sends data to the TCP/IP socket
@@ -481,8 +478,7 @@ namespace AVR_Terminal
                	    recvString += Encoding.ASCII.GetString(buffer, 0, bytesRead);
 				}while (bytesRead > 0 && !recvString.Contains("\n"));
 
-				ServerUpdateConsoleDelegate update = new ServerUpdateConsoleDelegate(ServerUpdateConsole);
-				this.Invoke(update, new object[] { ("DEBUG>> recv from inet: '" + recvString + "'\n") });
+				this.Invoke(new ServerUpdateConsoleDelegate(ServerUpdateConsole), "DEBUG>> recv from inet: '" + recvString + "'\n");
 
 				if(serialPort.IsOpen)
 				{
@@ -505,8 +501,7 @@ namespace AVR_Terminal
 			try {
 				if(toolIP.Text != "ANY")
 				{
-					IPAddress IP_ADDR = IPAddress.Parse(toolIP.Text);
-					socket.Bind(new IPEndPoint(IP_ADDR, Int32.Parse(toolPort.Text)));
+					socket.Bind(new IPEndPoint(IPAddress.Parse(toolIP.Text), Int32.Parse(toolPort.Text)));
 				}
 				else
 				{
@@ -1250,7 +1245,7 @@ namespace AVR_Terminal
 			}
 			
             // kill the server thread
-			if(!(socket == null) && socket.IsBound) {
+			if(socket != null && socket.IsBound) {
 				serverThread.Abort();
 				socket.Close();
 			}
@@ -1266,7 +1261,7 @@ namespace AVR_Terminal
 		private void textInput_KeyPress(object sender, KeyPressEventArgs e)
 		{
             // Carriage return
-            if (e.KeyChar == (char)13)
+            if (e.KeyChar == '\r')
             {
                 // we're typing a command
                 e.Handled = true;
