@@ -542,7 +542,7 @@ namespace AVR_Terminal
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void menuPortCombo_TextChanged(object sender, System.EventArgs e)
+		private void comboCOMPort_TextChanged(object sender, System.EventArgs e)
 		{
 			serialPort.PortName = comboCOMPort.Text;
 			Settings.Default.ComPort = comboCOMPort.Text;
@@ -774,7 +774,7 @@ namespace AVR_Terminal
 			this.printToolStripMenuItem.Name = "printToolStripMenuItem";
 			this.printToolStripMenuItem.Size = new System.Drawing.Size(152, 22);
 			this.printToolStripMenuItem.Text = "&Print...";
-			this.printToolStripMenuItem.Click += new System.EventHandler(this.toolPrintButton_Click);
+			this.printToolStripMenuItem.Click += new System.EventHandler(this.printToolStripMenuItem_Click);
 			// 
 			// toolStripSeparator7
 			// 
@@ -977,7 +977,7 @@ namespace AVR_Terminal
 			this.toolBaud.Name = "toolBaud";
 			this.toolBaud.Size = new System.Drawing.Size(75, 25);
 			this.toolBaud.ToolTipText = "Baud Rate";
-			this.toolBaud.SelectedIndexChanged += new System.EventHandler(this.toolBaud_TextChanged);
+			this.toolBaud.SelectedIndexChanged += new System.EventHandler(this.toolBaud_SelectedIndexChanged);
 			// 
 			// toolStripSeparator10
 			// 
@@ -989,7 +989,7 @@ namespace AVR_Terminal
 			this.comboCOMPort.Name = "comboCOMPort";
 			this.comboCOMPort.Size = new System.Drawing.Size(75, 25);
 			this.comboCOMPort.Text = "COM Port";
-			this.comboCOMPort.TextChanged += new System.EventHandler(this.menuPortCombo_TextChanged);
+			this.comboCOMPort.TextChanged += new System.EventHandler(this.comboCOMPort_TextChanged);
 			// 
 			// toolStripSeparator4
 			// 
@@ -1303,7 +1303,7 @@ namespace AVR_Terminal
 			connectionMode = (ConnectMode)Enum.Parse(typeof(ConnectMode), statusLabelMode.Text);
 		}
 
-		private void toolPrintButton_Click(object sender, EventArgs e)
+		private void printToolStripMenuItem_Click(object sender, EventArgs e)
 		{
             if(printDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK) printDocument1.Print();
 		}
@@ -1342,18 +1342,18 @@ namespace AVR_Terminal
 
 		private void toolConfigureButton_Click(object sender, EventArgs e)
 		{
-			ConfigTerminal dialogDialog = new ConfigTerminal();
-			if(dialogDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-				Settings.Default.SerialDataBits = (int) dialogDialog.numDataBit.Value;
-				Settings.Default.SerialFlow = (Handshake) dialogDialog.comboStopBit.SelectedItem;
-				Settings.Default.SerialParity = (Parity) dialogDialog.comboParity.SelectedItem;
-				Settings.Default.SerialStopBits = (StopBits) dialogDialog.comboStopBit.SelectedItem;
+			ConfigTerminal configDialog = new ConfigTerminal();
+			if(configDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+				Settings.Default.SerialDataBits = (int) configDialog.numDataBit.Value;
+				Settings.Default.SerialFlow = (Handshake) configDialog.comboStopBit.SelectedItem;
+				Settings.Default.SerialParity = (Parity) configDialog.comboParity.SelectedItem;
+				Settings.Default.SerialStopBits = (StopBits) configDialog.comboStopBit.SelectedItem;
 				rtextDisplay.BackColor = Settings.Default.BackgroundColor;
 				rtextDisplay.ForeColor = Settings.Default.FontColor;
 			}
 		}
 
-		private void toolBaud_TextChanged(object sender, EventArgs e)
+		private void toolBaud_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			serialPort.BaudRate = ((BaudRate)toolBaud.SelectedItem).Baud;
 			Settings.Default.Baud = serialPort.BaudRate;
