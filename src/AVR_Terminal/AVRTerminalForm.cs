@@ -441,7 +441,7 @@ namespace AVR_Terminal
 		/// <param name="msg">The message to send</param>
         private void SendToSocket(Socket s, string msg)
 		{
-			s.Send(Encoding.ASCII.GetBytes(msg));
+			s.Send(StrToByteArray(msg));
 		}
 		#endregion Status Bar and Other GUI Mutators
 
